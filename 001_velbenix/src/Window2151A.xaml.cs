@@ -706,15 +706,8 @@ namespace velbenix
 
         private void buttonR0_Click(object sender, RoutedEventArgs e)
         {
-            if (textBoxR0.Text.Contains("k"))
-            {
-                // This reverses the display scaling, turning "10k" back into "10000".
-                SendCmd("TEC:NTC:R0 " + textBoxR0.Text.Replace("k", "000"));
-            }
-            else
-            {
-                SendCmd("TEC:NTC:R0 " + textBoxR0.Text);
-            }
+            // This reverses the display scaling, turning "10k" back into 10000 and "4.7k" into 4700.
+            SendCmd(Window2151_M.NtcR0Command(textBoxR0.Text));
         }
 
         private void buttonPHT_Click(object sender, RoutedEventArgs e)

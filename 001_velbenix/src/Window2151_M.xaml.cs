@@ -551,23 +551,32 @@ namespace velbenix
 
         private void buttonR0_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (textBoxR0.Text.Contains("k"))
+            SendCmd(NtcR0Command(textBoxR0.Text));
+        }
+
+        /// <summary>
+        /// The R0 Set command for the text of an R0 box, which shows values over 1000 in k. The
+        /// 2151A and 3160 pages send their R0 through this too.
+        /// </summary>
+        public static string NtcR0Command(string text)
+        {
+            if (text.Contains("k"))
             {
                 double kiloOhm;
                 // For example, "4.7k" becomes 4700. Text that will not parse has "k" replaced by
                 // "000", so "10k" would become "10000".
-                if (double.TryParse(textBoxR0.Text.Replace("k", ""), out kiloOhm))
+                if (double.TryParse(text.Replace("k", ""), out kiloOhm))
                 {
-                    SendCmd("TEC:NTC:R0 " + System.Math.Round(kiloOhm * 1000).ToString());
+                    return "TEC:NTC:R0 " + System.Math.Round(kiloOhm * 1000).ToString();
                 }
                 else
                 {
-                    SendCmd("TEC:NTC:R0 " + textBoxR0.Text.Replace("k","000"));
+                    return "TEC:NTC:R0 " + text.Replace("k","000");
                 }
             }
             else
             {
-                SendCmd("TEC:NTC:R0 " + textBoxR0.Text);
+                return "TEC:NTC:R0 " + text;
             }
         }
 

@@ -887,17 +887,8 @@ namespace velbenix
 
         private void buttonR0_Click(object sender, RoutedEventArgs e)
         {
-            // This reverses the "k" display by string replacement, so "10k" is sent as 10000.
-            // "4.7k" becomes "4.7000", so the board receives the digits, not a value scaled by
-            // 1000.
-            if(textBoxR0.Text.Contains("k"))
-            {
-                SendCmd("TEC:NTC:R0 " + textBoxR0.Text.Replace("k", "000"));
-            }
-            else
-            {
-                SendCmd("TEC:NTC:R0 " + textBoxR0.Text);
-            }
+            // This reverses the "k" display, so "10k" is sent as 10000 and "4.7k" as 4700.
+            SendCmd(Window2151_M.NtcR0Command(textBoxR0.Text));
         }
 
         private void buttonKp_Click(object sender, RoutedEventArgs e)

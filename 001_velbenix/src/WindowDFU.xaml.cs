@@ -414,7 +414,7 @@ namespace velbenix
                     case stateFsm_t.Cmd_Erase:
                         {
                             _busy = true;
-                            byte checksum = 0xFF;
+                            byte checksum = 0x00;
 
                             buffer[0] = 0x00; buffer[1] = (byte)_erasePage;
 

@@ -271,10 +271,8 @@ namespace velbenix
                     case "8001A":
                         _parentWindow.serialPortWindow._window8001A.Communication(cmd, data, "8001A", input);
                         break;
-                    // 8010 data goes to the 8001A page, while CaseWhichForm shows the 8010 page
-                    // for this model.
                     case "8010":
-                        _parentWindow.serialPortWindow._window8001A.Communication(cmd, data, "8010", input);
+                        _parentWindow.serialPortWindow._window8010.Communication(cmd, data, "8010", input);
                         break;
                     default:
                         break;
