@@ -130,7 +130,7 @@ namespace velbenix
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
                 {
                     FileName = updateFilePath,
-                    Arguments = executablePath + " " + localFilePath
+                    Arguments = "\"" + executablePath + "\" \"" + localFilePath + "\""
                 });
 
                 Application.Current.Shutdown();

@@ -11,7 +11,7 @@ namespace Laser_Diode_Controller_Update.Tests
     [UnsupportedOSPlatform("windows")]
     public class UpdaterTests : IDisposable
     {
-        private readonly string _dir = Directory.CreateTempSubdirectory("updater-").FullName;
+        private readonly string _dir = Directory.CreateTempSubdirectory("updater ").FullName;
         private string OldApp => Path.Combine(_dir, "old.exe");
         private string NewApp => Path.Combine(_dir, "new.exe");
         private string Marker => Path.Combine(_dir, "marker");
