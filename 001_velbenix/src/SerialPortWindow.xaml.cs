@@ -240,10 +240,13 @@ namespace velbenix
                 StopTimer();
                 _busySerialPort = false;
                 str = string.Empty;
+                List<byte> input;
 
                 lock (buffer)
                 {
                     str = Encoding.Default.GetString(buffer.ToArray());
+                    input = new List<byte>(buffer);
+                    buffer.Clear();
                 }
                 this.Dispatcher.Invoke(() =>
                 {
@@ -252,14 +255,13 @@ namespace velbenix
                     {
                         if (this._currentProduct != "DFU")
                             DetectProduct(str);
-                        DataProcess(this.buffer, str);
+                        DataProcess(input, str);
                     }
                     catch (Exception e)
                     {
                         MessageBox.Show(e.Message);
                     }
                 });
-                buffer.Clear();
 
             }
             catch (Exception ex)

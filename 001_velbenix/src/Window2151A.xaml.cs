@@ -442,6 +442,7 @@ namespace velbenix
                 }
                 else
                 {
+                    _parentWindow.serialPortWindow.SetBusy(false);
                     return;
                 }
             }

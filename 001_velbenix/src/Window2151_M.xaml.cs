@@ -123,7 +123,7 @@ namespace velbenix
                     buttonLD1T.IsEnabled = false;
                 }
 
-                // An incomplete reply returns without clearing _cmd or the busy flag. On the next
+                // An incomplete reply frees the port but returns without clearing _cmd. On the next
                 // tick _cmd is not "", so the timer clears it and marks the board offline, costing
                 // one poll.
                 if (data.Contains("QueryAll") && data.Contains("END"))
@@ -381,6 +381,7 @@ namespace velbenix
                 }
                 else
                 {
+                    _parentWindow.serialPortWindow.SetBusy(false);
                     return;
                 }
             }

@@ -152,6 +152,7 @@ namespace velbenix
                 // treats the query as unanswered.
                 if (!data.Contains("QueryAll") || !data.Contains("END"))
                 {
+                    _parentWindow.serialPortWindow.SetBusy(false);
                     return;
                 }
 

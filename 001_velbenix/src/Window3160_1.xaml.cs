@@ -108,9 +108,10 @@ namespace velbenix
             if (_cmd == "Query:All?")
             {
                 // A frame missing either marker is treated as partial and dropped. Returning early
-                // skips the reset below, so _cmd stays "Query:All?" and the next tick clears it.
+                // frees the port but keeps _cmd as "Query:All?", so the next tick clears it.
                 if (!data.Contains("QueryAll") || !data.Contains("END"))
                 {
+                    _parentWindow.serialPortWindow.SetBusy(false);
                     return;
                 }
                 string[] split = data.Split(',');

@@ -155,6 +155,7 @@ namespace velbenix
             {
                 if (!data.Contains("QueryAll") || !data.Contains("END"))
                 {
+                    _parentWindow.serialPortWindow.SetBusy(false);
                     return;
                 }
 
@@ -631,7 +632,7 @@ namespace velbenix
 
         private void buttoCurrent_Click(object sender, RoutedEventArgs e)
         {
-            SendCmd("PARAmeter:CURRent " + textBoxCurrent.Text);
+            SendCmd("PARAmeter:CURRent " + textBoxCurrent.Text.Replace("A", ""));
         }
     }
 }

@@ -160,8 +160,8 @@ namespace velbenix
 
         /// <summary>
         /// Only complete status frames are applied: they must carry "QueryAll" and "END". Every
-        /// reply, used or not, clears the pending request and releases the serial window's busy
-        /// flag at the end.
+        /// reply releases the serial window's busy flag; all but an incomplete status frame also
+        /// clear the pending request.
         /// </summary>
         public void Communication(string cmd, string data, string currentProduct, List<byte> input)
         {
@@ -169,6 +169,7 @@ namespace velbenix
             {
                 if (!data.Contains("QueryAll") || !data.Contains("END"))
                 {
+                    _parentWindow.serialPortWindow.SetBusy(false);
                     return;
                 }
                 string[] dataLine = data.Split(',');

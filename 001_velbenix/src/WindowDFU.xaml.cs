@@ -337,6 +337,7 @@ namespace velbenix
                 else
                 {
                     _stateFsm = stateFsm_t.END;
+                    _busy = false;
                     return;
                 }
 
@@ -593,6 +594,7 @@ namespace velbenix
                                     textBoxInfo.AppendText($"升级失败，请点击重置按钮并重启设备电源重新尝试升级!\r\n");
 
                                     _stateFsm = stateFsm_t.END;
+                                    _busy = false;
 
                                     return;
                                 }

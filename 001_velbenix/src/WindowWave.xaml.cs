@@ -146,8 +146,8 @@ namespace velbenix
             chart.AxisX[0].Labels.Add(newLabel);
 
             // Keeps about one point per two pixels of window width, so an 800 px window holds 400
-            // points. Each call adds one point and removes at most one, so the count holds steady
-            // once it reaches that limit.
+            // points. Each call adds one point and removes the oldest ones down to that limit, so
+            // narrowing the window shrinks the series.
             int display_count = (int)this.ActualWidth / 2;
             // Aims for one X label per 100 px. For example, 400 points at 800 px gives 400 / 8 =
             // 50, so every 50th label is shown. Math.Max stops the step from reaching 0 while
@@ -159,7 +159,7 @@ namespace velbenix
 
 
             // 保持固定点数
-            if (feedbackValues.Count > display_count)
+            while (feedbackValues.Count > display_count)
             {
                 // The three series and the label list must be trimmed together so that index i
                 // still refers to the same sample in each.

@@ -87,6 +87,7 @@ namespace velbenix
                 if (!data.Contains("QueryAll")
                     || !data.Contains("END"))
                 {
+                    _parentWindow.serialPortWindow.SetBusy(false);
                     return;
                 }
 

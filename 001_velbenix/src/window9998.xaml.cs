@@ -79,8 +79,8 @@ namespace velbenix
         #region Communicate
         /// <summary>
         /// Parses the reply only when the pending command was the full query. Any other reply just
-        /// ends the wait. In both cases the pending command is cleared and the shared port is
-        /// released at the end.
+        /// ends the wait. The shared port is released for every reply, and the pending command is
+        /// cleared for all but an incomplete query reply.
         /// </summary>
         public void Communication(string cmd, string data, string currentProduct, List<byte> input)
         {
@@ -89,6 +89,7 @@ namespace velbenix
                 //失败的时候，会读取上一次的数据
                 if (data.Contains("QueryAll") == false || data.Contains("END") == false)
                 {
+                    _parentWindow.serialPortWindow.SetBusy(false);
                     return;
                 }
                 string[] temp = data.Split(',');
@@ -380,7 +381,7 @@ namespace velbenix
                     groupBox9998.Header = (groupBox9998.Header?.ToString()) + "]<---";
                 }
             }
-            // Runs for every reply, including ones rejected above, so the next tick may send
+            // Runs for every reply except an incomplete query reply, so the next tick may send
             // again.
             _cmd = "";
             _parentWindow.serialPortWindow.SetBusy(false);
