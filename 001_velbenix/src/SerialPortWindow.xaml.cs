@@ -18,7 +18,7 @@ namespace velbenix
     public partial class SerialPortWindow : Page
     {
         private string _currentProduct = "";
-        public string CurrentProdcut
+        public string CurrentProduct
         {
             get { return _currentProduct; }
             set { _currentProduct = value; }
@@ -325,9 +325,9 @@ namespace velbenix
         public void SetOnline(bool online)
         {
             string path = online ? "pack://application:,,,/Assets/icons/online.png" : "pack://application:,,,/Assets/icons/offline.png";
-            var backgroupImage = new System.Windows.Media.ImageBrush();
-            backgroupImage.ImageSource = new System.Windows.Media.Imaging.BitmapImage(new Uri(path));
-            this.labelOnline.Background = backgroupImage;
+            var backgroundImage = new System.Windows.Media.ImageBrush();
+            backgroundImage.ImageSource = new System.Windows.Media.Imaging.BitmapImage(new Uri(path));
+            this.labelOnline.Background = backgroundImage;
         }
 
         /// <summary>

@@ -440,8 +440,7 @@ namespace velbenix
                 // 01:01:01".
                 if ((int)dataIndex.RunTime < datas.Length - 1)
                 {
-                    // Despite its name, ms receives the whole-day count.
-                    ulong ms = 0;
+                    ulong d = 0;
                     ulong h = 0;
                     ulong m = 0;
                     ulong s = 0;
@@ -451,7 +450,7 @@ namespace velbenix
                     {
                         UInt64 totalSeconds = (Convert.ToUInt64(datas[(int)dataIndex.RunTime]) / 1000);
 
-                        ms = totalSeconds / 86400;
+                        d = totalSeconds / 86400;
                         UInt64 temp = totalSeconds % 86400;
 
                         h = temp / 3600;
@@ -463,7 +462,7 @@ namespace velbenix
 
                     }
 
-                    _parentWindow.serialPortWindow.SetRunTime(ms.ToString() + "d " + h.ToString("D2") + ":" + m.ToString("D2") + ":" + s.ToString("D2"));
+                    _parentWindow.serialPortWindow.SetRunTime(d.ToString() + "d " + h.ToString("D2") + ":" + m.ToString("D2") + ":" + s.ToString("D2"));
                 }
 
                 if ((int)dataIndex.PCB_Temperature < datas.Length - 1)
@@ -874,7 +873,7 @@ namespace velbenix
             SendCmd("EXTern:ENable:THreshold:LD2:Curr " + textBoxOut2.Text);
         }
 
-        private void buttonPHTT_Click(object sender, RoutedEventArgs e)
+        private void buttonPHT_Click(object sender, RoutedEventArgs e)
         {
             SendCmd("STARTup:PULScan:PREHeattime " + textBoxPHT.Text.Replace("s", ""));
         }

@@ -301,7 +301,7 @@ namespace velbenix
                     {
                         // If the text does not parse, the exception is swallowed and the bar keeps
                         // its previous value.
-                        prograssBarRun.Value = Convert.ToDouble(v[(int)dataIndex.Distance]);
+                        progressBarRun.Value = Convert.ToDouble(v[(int)dataIndex.Distance]);
                     }
                     catch
                     {
@@ -316,8 +316,8 @@ namespace velbenix
                     textBoxStroke.Text = v[(int)dataIndex.Stroke] + "mm";
                     try
                     {
-                        prograssBarRun.Maximum = Convert.ToDouble(v[(int)dataIndex.Stroke]);
-                        prograssBarRun.Minimum = 0;
+                        progressBarRun.Maximum = Convert.ToDouble(v[(int)dataIndex.Stroke]);
+                        progressBarRun.Minimum = 0;
                     }
                     catch
                     {
@@ -343,7 +343,7 @@ namespace velbenix
                 {
 
 
-                    ulong runtimeInS = 0, runtimeInD = 0, hour = 0, minte = 0, sec = 0;
+                    ulong runtimeInS = 0, runtimeInD = 0, hour = 0, minute = 0, sec = 0;
                     try
                     {
                         ulong runtimeInms = Convert.ToUInt64(v[(int)dataIndex.RunTime]);
@@ -352,7 +352,7 @@ namespace velbenix
                         ulong runtimeInh = runtimeInS % (60 * 60 * 24);
 
                         hour = (runtimeInh / (60 * 60));
-                        minte = (runtimeInh % (60 * 60)) / 60;
+                        minute = (runtimeInh % (60 * 60)) / 60;
                         sec = (runtimeInh % (60 * 60)) % 60;
                     }
                     catch
@@ -360,7 +360,7 @@ namespace velbenix
                         ;
                     }
 
-                    _parentWindow.serialPortWindow.SetRunTime(runtimeInD.ToString() + "d " + hour.ToString("D2") + ":" + minte.ToString("D2") + ":" + sec.ToString("D2"));
+                    _parentWindow.serialPortWindow.SetRunTime(runtimeInD.ToString() + "d " + hour.ToString("D2") + ":" + minute.ToString("D2") + ":" + sec.ToString("D2"));
                 }
 
 
@@ -582,7 +582,7 @@ namespace velbenix
             SendCmd("CONFig:POSition:CLEAR");
         }
 
-        private void buttoStroke_Click(object sender, RoutedEventArgs e)
+        private void buttonStroke_Click(object sender, RoutedEventArgs e)
         {
             SendCmd("PARAmeter:STRoke " + textBoxStroke.Text.Replace("mm", ""));
         }
@@ -630,7 +630,7 @@ namespace velbenix
             SendCmd("CONFig:MOVe:ABSolute:A2B " + textBoxX1.Text.Replace("mm", "") + "," + textBoxX2.Text.Replace("mm", "") + "," + textBoxDelay.Text.Replace("s", ""));
         }
 
-        private void buttoCurrent_Click(object sender, RoutedEventArgs e)
+        private void buttonCurrent_Click(object sender, RoutedEventArgs e)
         {
             SendCmd("PARAmeter:CURRent " + textBoxCurrent.Text.Replace("A", ""));
         }
