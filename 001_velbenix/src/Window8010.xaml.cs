@@ -196,7 +196,7 @@ namespace velbenix
                     catch
                     {
                     }
-                    _parentWindow.serialPortWindow.SetRunTime("" + d.ToString() + "d " + h.ToString("D2") + ":" + m.ToString("D2") + ":" + s.ToString("D2"));
+                    _parentWindow.serialPortWindow.SetRunTime(d.ToString() + "d " + h.ToString("D2") + ":" + m.ToString("D2") + ":" + s.ToString("D2"));
                 }
                 if (dataLine.Length - 1 > 3)
                 {

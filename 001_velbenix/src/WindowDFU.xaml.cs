@@ -428,7 +428,7 @@ namespace velbenix
                                 buffer[i + 2] = 0x00;
                                 buffer[i + 2 + 1] = (byte)(j + ((_baseAddress - 0x08000000) >> 11));
 #if true
-                                textBoxInfo.AppendText("Erasing Address: 0x" + (_baseAddress + ((uint)j << 11)).ToString("X8").ToString() + "...\r\n");
+                                textBoxInfo.AppendText("Erasing Address: 0x" + (_baseAddress + ((uint)j << 11)).ToString("X8") + "...\r\n");
 #endif
                             }
                             progressBarUpdate.Value = ((buffer[1] + 1) << 1);
@@ -482,7 +482,7 @@ namespace velbenix
                         buffer[3] = (byte)(_startAddress & 0xFF);
                         buffer[4] = (byte)(buffer[0] ^ buffer[1] ^ buffer[2] ^ buffer[3]);
 
-                        textBoxInfo.AppendText("Programming Address: 0x" + _startAddress.ToString("X8").ToString() + "...\r\n");
+                        textBoxInfo.AppendText("Programming Address: 0x" + _startAddress.ToString("X8") + "...\r\n");
 
                         _parentWindow.serialPortWindow.SerialPort_DFUSendCmd(buffer, 5, "");
                         break;
@@ -549,7 +549,7 @@ namespace velbenix
                         buffer[3] = (byte)(_startAddress & 0xFF);
                         buffer[4] = (byte)(buffer[0] ^ buffer[1] ^ buffer[2] ^ buffer[3]);
 
-                        textBoxInfo.AppendText("Verifing Address: 0x" + _startAddress.ToString("X8").ToString() + "...\r\n");
+                        textBoxInfo.AppendText("Verifing Address: 0x" + _startAddress.ToString("X8") + "...\r\n");
 
                         _parentWindow.serialPortWindow.SerialPort_DFUSendCmd(buffer, 5, "");
                         break;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
@@ -114,11 +113,8 @@ namespace velbenix
             }
 
             // 配置坐标轴标签格式
-            ObservableCollection<string> _collection = new ObservableCollection<string>();
-
-
             // The X axis shows one label per sample, so label positions must match point indices.
-            chart.AxisX[0].Labels = _collection;
+            chart.AxisX[0].Labels = new ObservableCollection<string>();
 
             this.DataContext = this;
         }
@@ -142,7 +138,6 @@ namespace velbenix
             targetValues.Add(target);
             currentValues.Add(current);
             string newLabel = DateTime.Now.ToString("HH:mm:ss");
-            string lastLabel = chart.AxisX[0].Labels.LastOrDefault();
             chart.AxisX[0].Labels.Add(newLabel);
 
             // Keeps about one point per two pixels of window width, so an 800 px window holds 400

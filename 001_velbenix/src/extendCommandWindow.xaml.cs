@@ -59,7 +59,7 @@ namespace velbenix
             {
                 string filePath = fileDialog.FileName;
                 textBlockPath.Text = filePath;
-                List<string> fileLines = new List<string>();
+                List<string> fileLines;
                 try
                 {
                     fileLines = new List<string>(File.ReadAllLines(filePath));
