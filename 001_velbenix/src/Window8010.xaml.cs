@@ -22,7 +22,7 @@ namespace velbenix
         private bool _isBusy = false;
         /// <summary>
         /// Positions of the comma-separated fields in the "Query:All?" reply. Communication reads
-        /// them by literal index, so renumbering here does not change the parsing.
+        /// the fields by these names, so the order must match the device's field order.
         /// </summary>
         private enum dataIndex
         {
@@ -175,7 +175,7 @@ namespace velbenix
                 string[] dataLine = data.Split(',');
                 // Each test "Length - 1 > n" demands at least n + 2 fields, so field n is read
                 // only when another field follows it.
-                if (dataLine.Length - 1 > 1)
+                if (dataLine.Length - 1 > (int)dataIndex.RunTime)
                 {
                     ulong d = 0;
                     ulong h = 0;
@@ -186,7 +186,7 @@ namespace velbenix
                         // Run time arrives in milliseconds and is shown as days and h:m:s. For
                         // example, 90061000 ms is 90061 s, shown as "1d 01:01:01". An unparsable
                         // value shows "0d 00:00:00".
-                        ulong sec = Convert.ToUInt64(dataLine[1]) / 1000;
+                        ulong sec = Convert.ToUInt64(dataLine[(int)dataIndex.RunTime]) / 1000;
                         d = sec / 86400;
                         sec = sec % 86400;
                         h = sec / 3600;
@@ -198,22 +198,22 @@ namespace velbenix
                     }
                     _parentWindow.serialPortWindow.SetRunTime(d.ToString() + "d " + h.ToString("D2") + ":" + m.ToString("D2") + ":" + s.ToString("D2"));
                 }
-                if (dataLine.Length - 1 > 3)
+                if (dataLine.Length - 1 > (int)dataIndex.TAG)
                 {
                     // The header is reset on every reply, so an old tag never accumulates. An
                     // empty tag shows the plain title.
                     groupBox8010.Header = "声光调制器AOM(8010)";
-                    if (dataLine[3] != "")
+                    if (dataLine[(int)dataIndex.TAG] != "")
                     {
                         groupBox8010.Header = groupBox8010.Header + " --->[";
-                        groupBox8010.Header = groupBox8010.Header + dataLine[3];
+                        groupBox8010.Header = groupBox8010.Header + dataLine[(int)dataIndex.TAG];
                         groupBox8010.Header = groupBox8010.Header + "]<---";
                     }
                 }
-                if (dataLine.Length - 1 > 9)
+                if (dataLine.Length - 1 > (int)dataIndex.pulseIsLocked)
                 {
                     // Only "0" counts as unlocked. Any other value lights the lock icon.
-                    if (dataLine[9] == "0")
+                    if (dataLine[(int)dataIndex.pulseIsLocked] == "0")
                     {
                         SetOK(false);
                     }
@@ -222,11 +222,11 @@ namespace velbenix
                         SetOK(true);
                     }
                 }
-                if (dataLine.Length - 1 > 11)
+                if (dataLine.Length - 1 > (int)dataIndex.startup)
                 {
                     // The button text set here is also the state buttonStartup_Click checks, so
                     // both strings must stay identical.
-                    if (dataLine[11] == "1")// 1表示使能自启动
+                    if (dataLine[(int)dataIndex.startup] == "1")// 1表示使能自启动
                     {
                         buttonStartup.Content = "关闭自启动";
                         buttonStartup.Background = new SolidColorBrush(Colors.YellowGreen);
@@ -237,11 +237,11 @@ namespace velbenix
                         buttonStartup.Background = new SolidColorBrush(Colors.White);
                     }
                 }
-                if (dataLine.Length - 1 > 10)
+                if (dataLine.Length - 1 > (int)dataIndex.PA_enable)
                 {
                     // As with autostart, buttonRFEnable_Click decides what to send from this
                     // button text.
-                    if (dataLine[10] == "1")// 1表示打开RF
+                    if (dataLine[(int)dataIndex.PA_enable] == "1")// 1表示打开RF
                     {
                         buttonRFEnable.Content = "RF禁用";
                         buttonRFEnable.Background = new SolidColorBrush(Colors.YellowGreen);
@@ -252,14 +252,14 @@ namespace velbenix
                         buttonRFEnable.Background = new SolidColorBrush(Colors.White);
                     }
                 }
-                if (dataLine.Length - 1 > 4)
+                if (dataLine.Length - 1 > (int)dataIndex.inputSwitch)
                 {
                     // An unparsable value becomes 0. Values outside 0 to 3 leave the current
                     // selection unchanged.
                     int selectedIndex = 0;
                     try
                     {
-                        selectedIndex = Convert.ToInt32(dataLine[4]);
+                        selectedIndex = Convert.ToInt32(dataLine[(int)dataIndex.inputSwitch]);
                     }
                     catch
                     {
@@ -282,33 +282,33 @@ namespace velbenix
                             break;
                     }
                 }
-                if (dataLine.Length - 1 > 5)
+                if (dataLine.Length - 1 > (int)dataIndex.freq)
                 {
-                    labelFrequency.Content = dataLine[5] + "MHz";
+                    labelFrequency.Content = dataLine[(int)dataIndex.freq] + "MHz";
                 }
-                if (dataLine.Length - 1 > 6)
+                if (dataLine.Length - 1 > (int)dataIndex.DIV)
                 {
-                    textBoxDIV.Text = dataLine[6];
+                    textBoxDIV.Text = dataLine[(int)dataIndex.DIV];
                 }
-                if (dataLine.Length - 1 > 7)
+                if (dataLine.Length - 1 > (int)dataIndex.delay)
                 {
                     // Units are appended for display. The set handlers strip them again before
                     // sending.
-                    textBoxDelay.Text = dataLine[7] + "ns";
+                    textBoxDelay.Text = dataLine[(int)dataIndex.delay] + "ns";
                 }
-                if (dataLine.Length - 1 > 8)
+                if (dataLine.Length - 1 > (int)dataIndex.pulseWidth)
                 {
-                    textBoxPulseWidth.Text = dataLine[8] + "ns";
+                    textBoxPulseWidth.Text = dataLine[(int)dataIndex.pulseWidth] + "ns";
                 }
-                if (dataLine.Length - 1 > 12)
+                if (dataLine.Length - 1 > (int)dataIndex.maxDiff)
                 {
-                    textBoxMaxDiff.Text = dataLine[12] + "MHz";
+                    textBoxMaxDiff.Text = dataLine[(int)dataIndex.maxDiff] + "MHz";
                 }
-                if (dataLine.Length - 1 > 13)
+                if (dataLine.Length - 1 > (int)dataIndex.settings)
                 {
                     // Codes 1, 2 and 4 map to normal, normally closed and normally open. Other
                     // codes leave the label unchanged.
-                    switch (dataLine[13])
+                    switch (dataLine[(int)dataIndex.settings])
                     {
                         case "1":
                             buttonRFMode.Content = "RF正常";

@@ -132,7 +132,7 @@ namespace velbenix
                 }
 
                 // LD1开启状态
-                if (5 < dataQueue.Length - 1)
+                if ((int)dataIndex.LD1_state < dataQueue.Length - 1)
                 {
                     if (dataQueue[(int)dataIndex.LD1_state] == "1")
                     {
@@ -147,7 +147,7 @@ namespace velbenix
                 }
 
                 // LD2开启状态
-                if (10 < dataQueue.Length - 1)
+                if ((int)dataIndex.LD2_state < dataQueue.Length - 1)
                 {
                     if (dataQueue[(int)dataIndex.LD2_state] == "1")
                     {
@@ -162,7 +162,7 @@ namespace velbenix
                 }
 
                 // 自启动状态
-                if (11 < dataQueue.Length - 1)
+                if ((int)dataIndex.Startup_enable < dataQueue.Length - 1)
                 {
                     if (dataQueue[(int)dataIndex.Startup_enable] == "1")
                     {
@@ -179,7 +179,7 @@ namespace velbenix
                 }
 
                 // LD1当前设定电流
-                if (1 < dataQueue.Length - 1)
+                if ((int)dataIndex.LD1_current < dataQueue.Length - 1)
                 {
                     // The value from the reply is shown as-is with a unit appended. No numeric
                     // parsing is done.
@@ -187,103 +187,103 @@ namespace velbenix
                 }
 
                 // LD2当前设定电流
-                if (6 < dataQueue.Length - 1)
+                if ((int)dataIndex.LD2_current < dataQueue.Length - 1)
                 {
                     labelLD2Current.Content = dataQueue[(int)dataIndex.LD2_current] + "A";
                 }
 
                 // LD1最大工作电压
-                if (2 < dataQueue.Length - 1)
+                if ((int)dataIndex.LD1_voltageLimit < dataQueue.Length - 1)
                 {
                     textBoxLD1VoltageMax.Text = dataQueue[(int)dataIndex.LD1_voltageLimit] + "V";
                 }
 
                 // LD2最大工作电压
-                if (7 < dataQueue.Length - 1)
+                if ((int)dataIndex.LD2_voltageLimit < dataQueue.Length - 1)
                 {
                     textBoxLD2VoltageMax.Text = dataQueue[(int)dataIndex.LD2_voltageLimit] + "V";
                 }
 
                 // LD1最大工作电流
-                if (3 < dataQueue.Length - 1)
+                if ((int)dataIndex.LD1_currentLimit < dataQueue.Length - 1)
                 {
                     textBoxLD1CurrentMax.Text = dataQueue[(int)dataIndex.LD1_currentLimit] + "A";
                 }
 
                 // LD1目标工作电流
-                if (4 < dataQueue.Length - 1)
+                if ((int)dataIndex.LD1_currentSet < dataQueue.Length - 1)
                 {
                     textBoxLD1CurrentSet.Text = dataQueue[(int)dataIndex.LD1_currentSet] + "A";
                 }
 
                 // LD2最大工作电流
-                if (8 < dataQueue.Length - 1)
+                if ((int)dataIndex.LD2_currentLimit < dataQueue.Length - 1)
                 {
                     textBoxLD2CurrentMax.Text = dataQueue[(int)dataIndex.LD2_currentLimit] + "A";
                 }
 
                 // LD2目标工作电流
-                if (9 < dataQueue.Length - 1)
+                if ((int)dataIndex.LD2_currentSet < dataQueue.Length - 1)
                 {
                     textBoxLD2CurrentSet.Text = dataQueue[(int)dataIndex.LD2_currentSet] + "A";
                 }
 
                 // LD1-H
-                if (12 < dataQueue.Length - 1)
+                if ((int)dataIndex.Startup_LD1H < dataQueue.Length - 1)
                 {
                     textBoxLD1H.Text = dataQueue[(int)dataIndex.Startup_LD1H] + "A";
                 }
 
                 // LD1-T
-                if (14 < dataQueue.Length - 1)
+                if ((int)dataIndex.Startup_LD1T < dataQueue.Length - 1)
                 {
                     textBoxLD1T.Text = dataQueue[(int)dataIndex.Startup_LD1T] + "s";
                 }
 
                 // LD1-L
-                if (13 < dataQueue.Length - 1)
+                if ((int)dataIndex.Startup_LD1L < dataQueue.Length - 1)
                 {
                     textBoxLD1L.Text = dataQueue[(int)dataIndex.Startup_LD1L] + "A";
                 }
 
                 // LD2-H
-                if (15 < dataQueue.Length - 1)
+                if ((int)dataIndex.Startup_LD2H < dataQueue.Length - 1)
                 {
                     textBoxLD2H.Text = dataQueue[(int)dataIndex.Startup_LD2H] + "A";
                 }
 
                 // LD2-T
-                if (17 < dataQueue.Length - 1)
+                if ((int)dataIndex.Startup_LD2T < dataQueue.Length - 1)
                 {
                     textBoxLD2T.Text = dataQueue[(int)dataIndex.Startup_LD2T] + "s";
                 }
 
                 // LD2-L
-                if (16 < dataQueue.Length - 1)
+                if ((int)dataIndex.Startup_LD2L < dataQueue.Length - 1)
                 {
                     textBoxLD2L.Text = dataQueue[(int)dataIndex.Startup_LD2L] + "A";
                 }
 
                 // LD1电压
-                if (18 < dataQueue.Length - 1)
+                if ((int)dataIndex.LD1_Voltage < dataQueue.Length - 1)
                 {
                     labelLD1Voltage.Content = dataQueue[(int)dataIndex.LD1_Voltage] + "V";
                 }
 
                 // LD2电压
-                if (19 < dataQueue.Length - 1)
+                if ((int)dataIndex.LD2_Voltage < dataQueue.Length - 1)
                 {
                     labelLD2Voltage.Content = dataQueue[(int)dataIndex.LD2_Voltage] + "V";
                 }
 
                 // LD12-T
-                if (22 < dataQueue.Length - 1)
+                if ((int)dataIndex.Startup_LD12T < dataQueue.Length - 1)
                 {
                     textBoxLD12T.Text = dataQueue[(int)dataIndex.Startup_LD12T] + "s";
                 }
 
                 // 运行时间
-                if (20 < dataQueue.Length - 1)
+                if ((int)dataIndex.RunTime < dataQueue.Length - 1)
                 {
                     // If the run-time field does not parse, all parts stay 0 and "0d 00:00:00" is
                     // shown.
@@ -312,23 +312,23 @@ namespace velbenix
                 }
 
                 // 输出电流
-                if (26 < dataQueue.Length - 1)
+                if ((int)dataIndex.Out_LD1_current < dataQueue.Length - 1)
                 {
                     textBoxOut1.Text = dataQueue[(int)dataIndex.Out_LD1_current] + "A";
                 }
-                if (27 < dataQueue.Length - 1)
+                if ((int)dataIndex.Out_LD2_current < dataQueue.Length - 1)
                 {
                     textBoxOut2.Text = dataQueue[(int)dataIndex.Out_LD2_current] + "A";
                 }
 
                 // 温度读取
-                if (25 < dataQueue.Length - 1)
+                if ((int)dataIndex.PCB_Temperature < dataQueue.Length - 1)
                 {
                     _parentWindow.serialPortWindow.SetTemperature(dataQueue[(int)dataIndex.PCB_Temperature]);
                 }
 
                 // TAG
-                if (24 < dataQueue.Length - 1)
+                if ((int)dataIndex.TAG < dataQueue.Length - 1)
                 {
                     // The header is rebuilt from the base text on every reply, so an empty TAG
                     // drops any earlier decoration.
@@ -342,7 +342,7 @@ namespace velbenix
                 }
 
                 // 软启动状态
-                if (23 < dataQueue.Length - 1)
+                if ((int)dataIndex.Startup_isSoft < dataQueue.Length - 1)
                 {
                     if (dataQueue[(int)dataIndex.Startup_isSoft] == "1")
                     {
@@ -372,7 +372,7 @@ namespace velbenix
                 }
 
                 // 温度预警
-                if (28 < dataQueue.Length - 1)
+                if ((int)dataIndex.PCB_TemperatureAlarm < dataQueue.Length - 1)
                 {
                     if (dataQueue[(int)dataIndex.PCB_TemperatureAlarm] == "1")
                     {
